@@ -275,9 +275,8 @@ namespace NativePrintingConfigConsole
                 }
                 catch(Exception ex)
                 {
-                    // The exception message is used as a format string, so braces in it can make
-                    // log4net fail to format it; the stack trace is not logged.
-                    logger.ErrorFormat(ex.Message);
+                    // The exception message is logged as it is; the stack trace is not logged.
+                    logger.Error(ex.Message);
                 }
             }
         }
