@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Microsoft.Win32;
 using Xunit;
 
@@ -26,7 +27,7 @@ namespace NativePrintingConfigTests
             InstallIrfanView();
             Run("--irfanview");
 
-            foreach (string progId in new[] { "Test.ProgA", "Test.ProgB", "Test.ProgC", "giffile", "jpegfile", "Paint.Picture", "pngfile", "TIFImage.Document" })
+            foreach (string progId in new List<string>(FixedProgIds) { "Test.ProgA", "Test.ProgB", "Test.ProgC" })
             {
                 Assert.Equal(PrintCommand, Read(Registry.ClassesRoot, progId + @"\shell\print\command", ""));
             }
