@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Win32;
 using Xunit;
 
@@ -27,7 +27,7 @@ namespace NativePrintingConfigTests
             InstallIrfanView();
             Run("--irfanview");
 
-            foreach (string progId in new List<string>(FixedProgIds) { "Test.ProgA", "Test.ProgB", "Test.ProgC" })
+            foreach (string progId in FixedProgIds.Concat(TestProgIds))
             {
                 Assert.Equal(PrintCommand, Read(Registry.ClassesRoot, progId + @"\shell\print\command", ""));
             }

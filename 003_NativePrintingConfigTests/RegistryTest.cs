@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 using NativePrintingConfigConsole;
 using Xunit;
@@ -20,6 +21,7 @@ namespace NativePrintingConfigTests
         protected const string PrintCommand = OpenCommand + " /print";
         protected const string JpgFileExts = @"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\.jpg";
         protected static readonly string[] FixedProgIds = { "giffile", "jpegfile", "Paint.Picture", "pngfile", "TIFImage.Document" };
+        protected static readonly string[] TestProgIds = { "Test.ProgA", "Test.ProgB", "Test.ProgC" };
 
         private static readonly List<KeyValuePair<RegistryKey, string>> touched;
         private readonly List<KeyValuePair<RegistryKey, string>> made = new List<KeyValuePair<RegistryKey, string>>();
@@ -42,7 +44,7 @@ namespace NativePrintingConfigTests
             {
                 touched.Add(new KeyValuePair<RegistryKey, string>(Registry.LocalMachine, path));
             }
-            foreach (string progId in new List<string>(FixedProgIds) { "Test.ProgA", "Test.ProgB", "Test.ProgC" })
+            foreach (string progId in FixedProgIds.Concat(TestProgIds))
             {
                 touched.Add(new KeyValuePair<RegistryKey, string>(Registry.ClassesRoot, progId));
             }
@@ -133,7 +135,7 @@ namespace NativePrintingConfigTests
             Write(Registry.CurrentUser, JpgFileExts, "ProgID", "Test.ProgA");
             Write(Registry.CurrentUser, JpgFileExts + @"\OpenWithProgids", "Test.ProgB", "");
             Write(Registry.LocalMachine, @"SOFTWARE\Classes\.png", "", "Test.ProgC");
-            foreach (string progId in new[] { "Test.ProgA", "Test.ProgB", "Test.ProgC" })
+            foreach (string progId in TestProgIds)
             {
                 Write(Registry.ClassesRoot, progId, "", "Test image");
             }
