@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Xunit;
@@ -31,6 +33,30 @@ namespace NativePrintingConfigTests
             {
                 Assert.Equal(PrintCommand, Read(Registry.ClassesRoot, progId + @"\shell\print\command", ""));
             }
+
+            // A user without rights may not make HKCR in a store that holds only the machine hive.
+            // That hive and the console are copied to a folder that the user can read.
+            string folder = Store + "-nobody";
+            foreach (string file in Directory.GetFiles(Path.Combine(Store, "LocalMachine"), "*", SearchOption.AllDirectories))
+            {
+                string copy = folder + file.Substring(Store.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            string bin = Directory.GetCurrentDirectory();
+            foreach (string file in Directory.GetFiles(bin, "NativePrintingConfig*").Concat(Directory.GetFiles(bin, "log4net*")))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            }
+            ProcessStartInfo start = new ProcessStartInfo("runuser", "-u nobody -- env MONO_REGISTRY_PATH=" + folder + " mono NativePrintingConfigConsole.exe -i");
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.WorkingDirectory = folder;
+            using (Process process = Process.Start(start))
+            {
+                Assert.Contains("ERROR NativePrintingConfigLib.IrfanViewUtils - No access to the given key", process.StandardOutput.ReadToEnd());
+            }
+            Directory.Delete(folder, true);
         }
 
         [Fact]

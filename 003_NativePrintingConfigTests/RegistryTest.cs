@@ -23,15 +23,15 @@ namespace NativePrintingConfigTests
         protected static readonly string[] FixedProgIds = { "giffile", "jpegfile", "Paint.Picture", "pngfile", "TIFImage.Document" };
         protected static readonly string[] TestProgIds = { "Test.ProgA", "Test.ProgB", "Test.ProgC" };
 
+        protected static readonly string Store = Path.Combine(Path.GetTempPath(), "npc-registry-" + Guid.NewGuid().ToString("N"));
         private static readonly List<KeyValuePair<RegistryKey, string>> touched;
         private readonly List<KeyValuePair<RegistryKey, string>> made = new List<KeyValuePair<RegistryKey, string>>();
 
         static RegistryTest()
         {
-            string store = Path.Combine(Path.GetTempPath(), "npc-registry-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(store);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", store);
-            AppDomain.CurrentDomain.DomainUnload += delegate { Directory.Delete(store, true); };
+            Directory.CreateDirectory(Store);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Store);
+            AppDomain.CurrentDomain.DomainUnload += delegate { Directory.Delete(Store, true); };
             // Main reads log4net.config from the working folder; the test assembly itself runs from a shadow copy.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 

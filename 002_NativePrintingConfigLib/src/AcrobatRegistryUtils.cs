@@ -2,6 +2,7 @@ using log4net;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace NativePrintingConfigLib
@@ -47,7 +48,9 @@ namespace NativePrintingConfigLib
                             {
                                 kv.Value.Add(strVersionItem);
                             }
+                            if (rkAppPath != null) rkAppPath.Close();
                         }
+                        rk.Close();
                     }
                 }
             }
@@ -111,6 +114,10 @@ namespace NativePrintingConfigLib
                         }
                     }
                 }
+            }
+            foreach (var rk in listHkcu.Concat(listHklm))
+            {
+                if (rk != null) rk.Close();
             }
         }
         #endregion

@@ -42,22 +42,27 @@ namespace NativePrintingConfigLib
                         {
                             officeVersionSet.Add(strVersionItem);
                         }
+                        if (rkInstallRoot != null) rkInstallRoot.Close();
                         rkInstallRoot = rkOffice.OpenSubKey(string.Format(@"{0}\Word\InstallRoot", strVersionItem), false);
                         if (rkInstallRoot != null && rkInstallRoot.GetValue("Path") != null)
                         {
                             officeVersionSet.Add(strVersionItem);
                         }
+                        if (rkInstallRoot != null) rkInstallRoot.Close();
                         rkInstallRoot = rkOffice.OpenSubKey(string.Format(@"{0}\Excel\InstallRoot", strVersionItem), false);
                         if (rkInstallRoot != null && rkInstallRoot.GetValue("Path") != null)
                         {
                             officeVersionSet.Add(strVersionItem);
                         }
+                        if (rkInstallRoot != null) rkInstallRoot.Close();
                         rkInstallRoot = rkOffice.OpenSubKey(string.Format(@"{0}\PowerPoint\InstallRoot", strVersionItem), false);
                         if (rkInstallRoot != null && rkInstallRoot.GetValue("Path") != null)
                         {
                             officeVersionSet.Add(strVersionItem);
                         }
+                        if (rkInstallRoot != null) rkInstallRoot.Close();
                     }
+                    rkOffice.Close();
                 }
             }
 
@@ -94,6 +99,10 @@ namespace NativePrintingConfigLib
                         RegistryUtils.SetSubKeyValue(rk.CreateSubKey(string.Format(@"Microsoft\Office\{0}\Excel\Security\FileValidation", strOfficeVersion)), "EnableOnLoad", 0, RegistryValueKind.DWord);
                     }
                 }
+            }
+            foreach (var rk in listHkcu)
+            {
+                if (rk != null) rk.Close();
             }
         }
         #endregion

@@ -26,9 +26,11 @@ namespace NativePrintingConfigLib
             RegistryKey irfanViewOpenCommand = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\IrfanView\shell\open\command", false);
             if (irfanViewOpenCommand != null)
             {
-                return irfanViewOpenCommand.GetValue(
+                string openCommand = irfanViewOpenCommand.GetValue(
                     String.Empty, String.Empty,
                     RegistryValueOptions.None).ToString();
+                irfanViewOpenCommand.Close();
+                return openCommand;
             }
             else
             {
@@ -63,13 +65,15 @@ namespace NativePrintingConfigLib
             if (irfanViewOpenCommandPath != null)
             {
                 // Opening HKCR\* for writing serves as a write-access probe: without the rights it
-                // throws, and the method returns quietly before writing any key.
+                // throws, and the method logs the error and returns before writing any key.
                 try
                 {
                     RegistryKey userClasses = Registry.ClassesRoot.OpenSubKey("*", true);
+                    if (userClasses != null) userClasses.Close();
                 }
                 catch(Exception ex)
                 {
+                    logger.Error(ex.Message);
                     return;
                 }
                 
@@ -203,6 +207,7 @@ namespace NativePrintingConfigLib
                                 classesKeys.Add(classesKey);
                             }
                         }
+                        regKeyName.Close();
                     }                    
                 }
                 filetype.Close();
@@ -276,6 +281,7 @@ namespace NativePrintingConfigLib
                                 classesKeys.Add(classesKey);
                             }                            
                         }
+                        regKeyName.Close();
                     }
                 }
                 filetype.Close();
@@ -433,7 +439,9 @@ namespace NativePrintingConfigLib
            string shellSubKeyName = "shell";
            string printSubKeyName = "print";
            RegistryKey shellKey = regKey.OpenSubKey(shellSubKeyName, true);
-           if(shellKey != null && shellKey.OpenSubKey(printSubKeyName, true) != null) { 
+           RegistryKey printKey = shellKey == null ? null : shellKey.OpenSubKey(printSubKeyName, true);
+           if(printKey != null) { 
+              printKey.Close();
               shellKey.DeleteSubKeyTree(printSubKeyName);
            }
            if (shellKey != null)

@@ -31,6 +31,7 @@ namespace NativePrintingConfigLib
                     RegistryUtils.SetSubKeyValue(regKey.CreateSubKey(@"Microsoft\NotePad"), "szTrailer", "", RegistryValueKind.String);
                     RegistryUtils.SetSubKeyValue(regKey.CreateSubKey(@"Microsoft\Internet Explorer\PageSetup"), "header", "", RegistryValueKind.String);
                     RegistryUtils.SetSubKeyValue(regKey.CreateSubKey(@"Microsoft\Internet Explorer\PageSetup"), "footer", "", RegistryValueKind.String);
+                    regKey.Close();
                 }
             }
 
@@ -48,6 +49,7 @@ namespace NativePrintingConfigLib
                 if (regKey != null)
                 {
                     RegistryUtils.SetSubKeyValue(regKey.CreateSubKey(@"Policies\Microsoft\Windows\Explorer"), "NoNewAppAlert", 1, RegistryValueKind.DWord);
+                    regKey.Close();
                 }
             }
         }

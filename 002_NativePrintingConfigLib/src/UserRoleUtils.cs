@@ -16,6 +16,7 @@ namespace NativePrintingConfigLib
             WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
             WindowsPrincipal windowsPrincipal = new WindowsPrincipal(windowsIdentity);
             isAdmin = windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator);
+            windowsIdentity.Dispose();
             return isAdmin;
         }
     }
