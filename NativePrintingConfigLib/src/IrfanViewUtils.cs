@@ -86,7 +86,7 @@ namespace NativePrintingConfigLib
                 foreach (var ext in extensions)
                 {
                     logger.DebugFormat("extension: {0}", ext);
-                    addInfrViewRegistryForPrint(ext, irfanViewOpenCommandPathPrintValue);
+                    addIrfanViewRegistryForPrint(ext, irfanViewOpenCommandPathPrintValue);
                 }
 
                 // Runs after the per-extension pass, so these fixed ProgIDs get a print command
@@ -125,7 +125,7 @@ namespace NativePrintingConfigLib
                 string irfanViewOpenCommandPathPrintValue = string.Format("{0} /print", irfanViewOpenCommandPath);
                 foreach (var ext in extensions)
                 {
-                    removeInfrViewRegistryForPrint(ext);
+                    removeIrfanViewRegistryForPrint(ext);
                 }
             }
             else
@@ -416,7 +416,7 @@ namespace NativePrintingConfigLib
         /// Deletes shell\print under every ProgID found for the extension through the current
         /// user's associations, and writes progress to the console.
         /// </summary>
-        public static void removeInfrViewRegistryForPrint(string ext)
+        public static void removeIrfanViewRegistryForPrint(string ext)
         {
            List<RegistryKey> curUserClassesKeyList = IrfanViewUtils.GetDefaultCurrentUserRegAssociatedFiles(ext);
            Console.WriteLine(ext);
@@ -458,9 +458,9 @@ namespace NativePrintingConfigLib
         /// for those found through HKLM. One ProgID may be written more than once, which only
         /// rewrites the same value.
         /// </summary>
-        public static void addInfrViewRegistryForPrint(string ext, string irfanViewOpenCommandPathPrintValue)
+        public static void addIrfanViewRegistryForPrint(string ext, string irfanViewOpenCommandPathPrintValue)
         {
-            logger.DebugFormat("start: {0}", "addInfrViewRegistryForPrint");
+            logger.DebugFormat("start: {0}", "addIrfanViewRegistryForPrint");
             logger.DebugFormat("extension: {0}", ext);
             List<RegistryKey> curUserClassesKeyList = IrfanViewUtils.GetDefaultCurrentUserRegAssociatedFiles(ext);
             logger.DebugFormat("CurrentUser list count: {0}", curUserClassesKeyList.Count);
@@ -471,13 +471,13 @@ namespace NativePrintingConfigLib
                 curUserClassesKey.Close();
             }
             {
-                List<RegistryKey> localMaxinClassesKeyList = IrfanViewUtils.GetDefaultLocalMachineRegAssociatedFiles(ext);
-                logger.DebugFormat("LocalMachine list count: {0}", localMaxinClassesKeyList.Count);
-                foreach (RegistryKey localMaxinClassesKey in localMaxinClassesKeyList)
+                List<RegistryKey> localMachineClassesKeyList = IrfanViewUtils.GetDefaultLocalMachineRegAssociatedFiles(ext);
+                logger.DebugFormat("LocalMachine list count: {0}", localMachineClassesKeyList.Count);
+                foreach (RegistryKey localMachineClassesKey in localMachineClassesKeyList)
                 {
-                    logger.DebugFormat("LocalMachine Registry Name: {0}", localMaxinClassesKey.Name);
-                    addShellKeyPrintCommand(localMaxinClassesKey, irfanViewOpenCommandPathPrintValue);
-                    localMaxinClassesKey.Close();
+                    logger.DebugFormat("LocalMachine Registry Name: {0}", localMachineClassesKey.Name);
+                    addShellKeyPrintCommand(localMachineClassesKey, irfanViewOpenCommandPathPrintValue);
+                    localMachineClassesKey.Close();
                 }
             }            
         }
