@@ -122,7 +122,6 @@ namespace NativePrintingConfigLib
             // logged.
             if (irfanViewOpenCommandPath != null)
             {                
-                string irfanViewOpenCommandPathPrintValue = string.Format("{0} /print", irfanViewOpenCommandPath);
                 foreach (var ext in extensions)
                 {
                     removeIrfanViewRegistryForPrint(ext);
